@@ -1,0 +1,14 @@
+using System;
+using FmiFloMasterContract;
+
+namespace FmiFloMASTERAdapterClient
+{
+    internal interface IExceptionPolicyFactory
+    {
+        IExceptionPolicy CreateExceptionPolicy(
+            IFmiFloMasterCallbacks callbacks,
+            Action                     onExceptionCleanup,
+            Action                     onFatalErrorCleanup
+        );
+    }
+}
