@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using FloMASTER.Functional.Extensions;
 using FmiFloMasterContract;
 
@@ -6,7 +7,7 @@ namespace FmiFloMASTERAdapterClient
 {
     internal interface IExceptionPolicy
     {
-        Result<FmiStatus> WithinExceptionPolicy(Func<FmiStatus> toExecute, string functionName = null);
-        Result<(FmiStatus, double[])> WithinExceptionHandler(Func<(FmiStatus, double[])> toExecute, string functionName = null);
+        Result<FmiStatus> WithinExceptionPolicy(Func<FmiStatus> toExecute, [CallerMemberName] string functionName = null);
+        Result<(FmiStatus, double[])> WithinExceptionHandler(Func<(FmiStatus, double[])> toExecute, [CallerMemberName] string functionName = null);
     }
 }

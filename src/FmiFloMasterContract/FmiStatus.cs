@@ -1,0 +1,12 @@
+namespace FmiFloMasterContract
+{
+    public enum FmiStatus
+    {
+        fmiOK,
+        fmiWarning,
+        fmiDiscard,
+        fmiError,
+        fmiFatal,
+        fmiPending
+    }
+}

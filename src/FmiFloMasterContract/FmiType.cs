@@ -1,0 +1,8 @@
+namespace FmiFloMasterContract
+{
+    public enum FmiType
+    {
+        fmiModelExchange,
+        fmiCoSimulation
+    }
+}
